@@ -150,8 +150,7 @@ namespace TeamingGenie
                         cx.Foreground = discor;
                         cx.ToolTip = MyTest2;
                         // Calling the handler directly sets IsChecked, which raises Checked again;
-                        // the nested call sees IsChecked already true and skips the increment, so
-                        // iapsel rises by one per box.
+                        // that nested call counts the box, so iapsel rises by one per box.
                         cx_Checked(cx, null);
                     }
                 }
@@ -266,6 +265,9 @@ namespace TeamingGenie
             if (cx.IsChecked != false)
             {
                 cx.IsChecked = false;
+            }
+            else
+            {
                 iapsel--;
             }
             if(iapsel <= 0 && btnCreate.Visibility != Visibility.Hidden)
@@ -279,14 +281,17 @@ namespace TeamingGenie
             }
         }
         /// <summary>
-        /// iapsel changes only when this handler itself flips IsChecked. A click that has already
-        /// set IsChecked leaves the count unchanged.
+        /// iapsel counts a box when its Checked event arrives, IsChecked already set by a click or
+        /// by the nested event of a direct call that flips IsChecked.
         /// </summary>
         void cx_Checked(object sender, RoutedEventArgs e) {
             CheckBox cx = (CheckBox)sender;
             if (cx.IsChecked != true)
             {
                 cx.IsChecked = true;
+            }
+            else
+            {
                 iapsel++;
             }
             if (iapsel > 0) {

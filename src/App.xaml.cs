@@ -1,0 +1,7 @@
+using System.Windows;
+namespace TeamingGenie
+{
+    public partial class App : Application
+    {
+    }
+}

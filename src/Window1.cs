@@ -102,7 +102,7 @@ namespace TeamingGenie
         /// for a new team.
         /// </summary>
         bool BodyDisable(bool b) {
-            int safeCount = 50000000;
+            int safeCount = 50;
             checkdec.Children.Clear();
             if (SelectedIndex == 0)
             {
@@ -166,15 +166,13 @@ namespace TeamingGenie
                     TeamingConsole.func.GetAdapterSize();
                     IntPtr TMP_VALUE = TeamingConsole.func.GetAdapterName(k);
                     String MyTest = Marshal.PtrToStringUni(TMP_VALUE);
-                    if (MyTest == "")
+                    if (MyTest == "" && safeCount > 0)
                     {
                         safeCount--;
-                        if(safeCount <= 0)
-                            break;
                         // An empty name retries the same index rather than skipping it, which
                         // keeps checkbox positions aligned with adapter indexes. safeCount caps
-                        // retries across all adapters; once it runs out, the remaining adapters
-                        // are not listed.
+                        // retries across all adapters; once it runs out, an empty name is listed
+                        // as it is.
                         k--;
                         continue;
                     }
@@ -215,8 +213,12 @@ namespace TeamingGenie
                 return;
             }
             if (iAnimCount < -300) {
+                // Stopped first: the timers tick on while the modal box is open.
+                tmr.Stop();
+                tmr2.Stop();
                 MessageBox.Show("Action fail!", "TeamingGanie", MessageBoxButton.OK, MessageBoxImage.Error);
                 Close();
+                return;
             }
             // Create is done when a team exists with at least as many members as adapters were
             // selected. Remove is done when no team is left. The UI is swapped on a later cycle.
@@ -246,13 +248,14 @@ namespace TeamingGenie
                 if (regkey != null)
                     regkey.SetValue("Mode",SelectedIndex.ToString());
             } else if (bIsRC && prBar.Value == 100) {
+                // Disabled first, as in the constructor; BodyDisable(false) re-enables it.
+                btnCreate.DisableBtn = true;
                 BodyDisable(false);
                 tmr.Stop();
                 tmr2.Stop();
                 msk.Visibility = System.Windows.Visibility.Hidden;
                 btnRemove.Visibility = Visibility.Hidden;
                 btnCreate.Visibility = Visibility.Visible;
-                btnCreate.DisableBtn = true;
             }
             if (prBar.Value == 100) {
                 // Two more seconds of animation at 100% before the branch above swaps the panels.

@@ -59,7 +59,6 @@ namespace TeamingGenie
             Storyboard.SetTargetName(ImgY, "imgmsi");
             sb.Children.Add(CasH);
             sb.Children.Add(ImgY);
-            sb.FillBehavior = FillBehavior.Stop;
             sb.Completed += new EventHandler(sb_Completed);
             // HoldEnd keeps the panel at its final height after the storyboard ends instead of
             // reverting to the XAML value.
@@ -135,11 +134,9 @@ namespace TeamingGenie
                 cbModSel.Foreground = discor;
                 btnCreate.DisableBtn = true;
                 
-                iapsel = 0;
-                for (int k = 0; k < (Int32)kk3; k++)
+                for (int k = 0; k < kk3; k++)
                 {
-                    IntPtr TMP_VALUE2 = TeamingConsole.func.GetSonAdapterName(k);
-                    String MyTest2 = Marshal.PtrToStringUni(TMP_VALUE2);
+                    String MyTest2 = Marshal.PtrToStringUni(TeamingConsole.func.GetSonAdapterName(k));
                     CheckBox cx = new CheckBox();
                     {
                         cx.Template = (ControlTemplate)Resources["checkbox1"];
@@ -161,11 +158,10 @@ namespace TeamingGenie
                 imgBody.Source = (BitmapImage)Resources["c101"];
                 cbModSel.Foreground = Brushes.White;
                 int kk1 = TeamingConsole.func.GetAdapterSize();
-                for (int k = 0; k < (Int32)kk1; k++)
+                for (int k = 0; k < kk1; k++)
                 {
                     TeamingConsole.func.GetAdapterSize();
-                    IntPtr TMP_VALUE = TeamingConsole.func.GetAdapterName(k);
-                    String MyTest = Marshal.PtrToStringUni(TMP_VALUE);
+                    String MyTest = Marshal.PtrToStringUni(TeamingConsole.func.GetAdapterName(k));
                     if (MyTest == "" && safeCount > 0)
                     {
                         safeCount--;
@@ -198,10 +194,7 @@ namespace TeamingGenie
         /// 307 s after the start.
         /// </summary>
         void tmr_Tick(object sender, EventArgs e) {
-            String animSource;
-            int kk3 = 0;
-            animSource = String.Format("l{0}", iAninum);
-            brloading.Background = (ImageBrush)Resources[animSource];
+            brloading.Background = (ImageBrush)Resources[String.Format("l{0}", iAninum)];
             iAninum++;
             if (iAninum > 10)
             {
@@ -225,8 +218,7 @@ namespace TeamingGenie
             if (!bIsRC && prBar.Value != 100) {
                 if (TeamingConsole.func.ChkDelTeam(1)) {
                     TeamingConsole.func.ListTeam();
-                    kk3 = TeamingConsole.func.GetNumSonAdapter();
-                    if (kk3 < this.iapsel) {
+                    if (TeamingConsole.func.GetNumSonAdapter() < this.iapsel) {
                         return;
                     }
                     prBar.Value = 100;
@@ -397,11 +389,11 @@ namespace TeamingGenie
         }
         private void ToggleButton_Checked(object sender, RoutedEventArgs e)
         {
-            ((ToggleButton)sender).Parent.SetValue(Grid.BackgroundProperty, (ImageBrush)Resources["c4"]);
+            ((ToggleButton)sender).Parent.SetValue(Grid.BackgroundProperty, Resources["c4"]);
         }
         private void ToggleButton_Unchecked(object sender, RoutedEventArgs e)
         {
-            ((ToggleButton)sender).Parent.SetValue(Grid.BackgroundProperty, (ImageBrush)Resources["c1"]);
+            ((ToggleButton)sender).Parent.SetValue(Grid.BackgroundProperty, Resources["c1"]);
         }
 
         /// <summary>

@@ -33,10 +33,10 @@ namespace TeamingGenie
         private bool bHaveTeaming;
         private int SelectedIndex;
         private RegistryKey regkey;
-        private SolidColorBrush discor = new SolidColorBrush(Color.FromRgb(89, 89, 89));
+        private SolidColorBrush disabledBrush = new SolidColorBrush(Color.FromRgb(89, 89, 89));
         private bool bSeting = false;
-        private bool bIsRC = false;
-        private int iapsel = 0;
+        private bool bIsRemove = false;
+        private int iSelCount = 0;
         public Window1() {
 			System.Diagnostics.PresentationTraceSources.Refresh();
             System.Diagnostics.PresentationTraceSources.MarkupSource.Switch.Level = System.Diagnostics.SourceLevels.All;
@@ -115,14 +115,14 @@ namespace TeamingGenie
             if (b)
             {
                 TeamingConsole.func.ListTeam();
-                int kk3 = TeamingConsole.func.GetNumSonAdapter();
+                int memberCount = TeamingConsole.func.GetNumSonAdapter();
                 // checkdec is already cleared, so a false return leaves the list empty. At startup
-                // iapsel is 0, so this fails only on a negative count.
-                if (kk3 < this.iapsel) {
+                // iSelCount is 0, so this fails only on a negative count.
+                if (memberCount < this.iSelCount) {
                     return false;
                 }
                 // Reset because each member checkbox below adds itself back through cx_Checked.
-                iapsel = 0;
+                iSelCount = 0;
                 msk.Background = (ImageBrush)Resources["msk"];
                 Canvas.SetTop(msk, 320);
                 Canvas.SetLeft(msk, 0);
@@ -131,38 +131,38 @@ namespace TeamingGenie
                 brloading.Visibility = System.Windows.Visibility.Hidden;
                 msk.Visibility = System.Windows.Visibility.Visible;
                 imgBody.Source = (BitmapImage)Resources["c10"];
-                cbModSel.Foreground = discor;
+                cbModSel.Foreground = disabledBrush;
                 btnCreate.DisableBtn = true;
                 
-                for (int k = 0; k < kk3; k++)
+                for (int k = 0; k < memberCount; k++)
                 {
-                    String MyTest2 = Marshal.PtrToStringUni(TeamingConsole.func.GetSonAdapterName(k));
+                    String memberName = Marshal.PtrToStringUni(TeamingConsole.func.GetSonAdapterName(k));
                     CheckBox cx = new CheckBox();
                     {
                         cx.Template = (ControlTemplate)Resources["checkbox1"];
-                        cx.Content = MyTest2;
+                        cx.Content = memberName;
                         cx.Checked += new RoutedEventHandler(cx_Checked);
                         cx.Unchecked += new RoutedEventHandler(cx_Unchecked);
                         checkdec.Children.Add(cx);
-                        cx.Foreground = discor;
-                        cx.ToolTip = MyTest2;
+                        cx.Foreground = disabledBrush;
+                        cx.ToolTip = memberName;
                         // Calling the handler directly sets IsChecked, which raises Checked again;
-                        // that nested call counts the box, so iapsel rises by one per box.
+                        // that nested call counts the box, so iSelCount rises by one per box.
                         cx_Checked(cx, null);
                     }
                 }
             }
             else
             {
-                iapsel = 0;
+                iSelCount = 0;
                 imgBody.Source = (BitmapImage)Resources["c101"];
                 cbModSel.Foreground = Brushes.White;
-                int kk1 = TeamingConsole.func.GetAdapterSize();
-                for (int k = 0; k < kk1; k++)
+                int adapterCount = TeamingConsole.func.GetAdapterSize();
+                for (int k = 0; k < adapterCount; k++)
                 {
                     TeamingConsole.func.GetAdapterSize();
-                    String MyTest = Marshal.PtrToStringUni(TeamingConsole.func.GetAdapterName(k));
-                    if (MyTest == "" && safeCount > 0)
+                    String adapterName = Marshal.PtrToStringUni(TeamingConsole.func.GetAdapterName(k));
+                    if (adapterName == "" && safeCount > 0)
                     {
                         safeCount--;
                         // An empty name retries the same index rather than skipping it, which
@@ -175,12 +175,12 @@ namespace TeamingGenie
                     CheckBox cx = new CheckBox();
                     cx.Template = (ControlTemplate)Resources["checkbox1"];
                     {
-                        cx.Content = MyTest;
+                        cx.Content = adapterName;
                         cx.Checked += new RoutedEventHandler(cx_Checked);
                         cx.Unchecked += new RoutedEventHandler(cx_Unchecked);
                         cx.Foreground = Brushes.White;
                         checkdec.Children.Add(cx);
-                        cx.ToolTip = MyTest;
+                        cx.ToolTip = adapterName;
                         cx_Checked(cx, null);
                     }
                 }
@@ -215,21 +215,21 @@ namespace TeamingGenie
             }
             // Create is done when a team exists with at least as many members as adapters were
             // selected. Remove is done when no team is left. The UI is swapped on a later cycle.
-            if (!bIsRC && prBar.Value != 100) {
+            if (!bIsRemove && prBar.Value != 100) {
                 if (TeamingConsole.func.ChkDelTeam(1)) {
                     TeamingConsole.func.ListTeam();
-                    if (TeamingConsole.func.GetNumSonAdapter() < this.iapsel) {
+                    if (TeamingConsole.func.GetNumSonAdapter() < this.iSelCount) {
                         return;
                     }
                     prBar.Value = 100;
                     tbprBar.Text = String.Format("{0}%", prBar.Value);
                 }
-            } else if (bIsRC && prBar.Value != 100) {
+            } else if (bIsRemove && prBar.Value != 100) {
                 if (!TeamingConsole.func.ChkDelTeam(1)) {
                     prBar.Value = 100;
                     tbprBar.Text = String.Format("{0}%", prBar.Value);
                 }
-            } else if (!bIsRC && prBar.Value == 100) {
+            } else if (!bIsRemove && prBar.Value == 100) {
                 BodyDisable(true);
                 tmr.Stop();
                 tmr2.Stop();
@@ -239,7 +239,7 @@ namespace TeamingGenie
                 // the constructor.
                 if (regkey != null)
                     regkey.SetValue("Mode",SelectedIndex.ToString());
-            } else if (bIsRC && prBar.Value == 100) {
+            } else if (bIsRemove && prBar.Value == 100) {
                 // Disabled first, as in the constructor; BodyDisable(false) re-enables it.
                 btnCreate.DisableBtn = true;
                 BodyDisable(false);
@@ -263,9 +263,9 @@ namespace TeamingGenie
             }
             else
             {
-                iapsel--;
+                iSelCount--;
             }
-            if(iapsel <= 0 && btnCreate.Visibility != Visibility.Hidden)
+            if(iSelCount <= 0 && btnCreate.Visibility != Visibility.Hidden)
                 btnCreate.DisableBtn = true;
             for (int k = 0; k < checkdec.Children.Count; k++)
             {
@@ -276,7 +276,7 @@ namespace TeamingGenie
             }
         }
         /// <summary>
-        /// iapsel counts a box when its Checked event arrives, IsChecked already set by a click or
+        /// iSelCount counts a box when its Checked event arrives, IsChecked already set by a click or
         /// by the nested event of a direct call that flips IsChecked.
         /// </summary>
         void cx_Checked(object sender, RoutedEventArgs e) {
@@ -287,9 +287,9 @@ namespace TeamingGenie
             }
             else
             {
-                iapsel++;
+                iSelCount++;
             }
-            if (iapsel > 0) {
+            if (iSelCount > 0) {
                 btnCreate.DisableBtn = false;
             }
             // The box's position in checkdec is passed as the adapter index, so boxes must be
@@ -344,11 +344,11 @@ namespace TeamingGenie
             BackgroundWorker bg = new BackgroundWorker();
             bg.WorkerSupportsCancellation = true;
             bg.WorkerReportsProgress = true;
-            bg.DoWork += new DoWorkEventHandler(bg_DoWork2);
+            bg.DoWork += new DoWorkEventHandler(bgRemove_DoWork);
 
             // Must be set before the timers start so tmr_Tick checks for removal instead of
             // creation.
-            this.bIsRC = true;
+            this.bIsRemove = true;
             ShowLoadingAnim();
             bg.RunWorkerAsync();
         }
@@ -368,18 +368,18 @@ namespace TeamingGenie
             tmr2.Start();
         }
         private void btnCreate_OnMyClick(object source) {
-            bIsRC = false;
+            bIsRemove = false;
             BackgroundWorker bg = new BackgroundWorker();
             bg.WorkerSupportsCancellation = true;
             bg.WorkerReportsProgress = true;
-            bg.DoWork += new DoWorkEventHandler(bg_DoWork);
+            bg.DoWork += new DoWorkEventHandler(bgCreate_DoWork);
             ShowLoadingAnim();
             bg.RunWorkerAsync(SelectedIndex);
         }
-        void bg_DoWork2(object sender,DoWorkEventArgs e) {
+        void bgRemove_DoWork(object sender,DoWorkEventArgs e) {
             TeamingConsole.func.ChkDelTeam(0);
         }
-        void bg_DoWork(object sender, DoWorkEventArgs e) {
+        void bgCreate_DoWork(object sender, DoWorkEventArgs e) {
             // Mode 0 and 1 are passed as 1 and 2. Neither worker touches the UI; completion is
             // found by polling in tmr_Tick.
             TeamingConsole.func.AddTeam((int)e.Argument + 1);

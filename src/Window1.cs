@@ -276,8 +276,8 @@ namespace TeamingGenie
             }
         }
         /// <summary>
-        /// iSelCount counts a box when its Checked event arrives, IsChecked already set by a click or
-        /// by the nested event of a direct call that flips IsChecked.
+        /// iSelCount counts a box when its Checked event arrives, IsChecked already set by a click
+        /// or by the nested event of a direct call that flips IsChecked.
         /// </summary>
         void cx_Checked(object sender, RoutedEventArgs e) {
             CheckBox cx = (CheckBox)sender;
